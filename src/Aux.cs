@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+
+namespace ExprParser
+{
+    public class ExprTransformHolder
+    {
+        public Func<IOptExpr, IOptExpr> Transform;
+        public void Init() { }
+
+        public ExprTransformHolder(Func<IOptExpr, IOptExpr> _f) : this()
+        {
+            Transform = _f;
+        }
+
+        protected internal ExprTransformHolder()
+        {
+            Init();
+        }
+    }
+    public class NumericTransformer
+    {
+        public ExprTransformHolder Holder;
+        public bool need_copy;
+        public void Reset() { }
+
+        public OptNExprBase TransformNumeric(OptNExprBase a)
+        {
+            OptNExprBase c = a;
+            OptNExprBase d = (Holder.Transform(c) as OptNExprBase);
+            if (!((object)c == (object)d)) { need_copy = true; }
+            return d;
+        }
+
+        public NumericTransformer()
+        {
+            Reset();
+        }
+    }
+    public class PowerOptimizer
+    {
+        public OptNPowExpr PowerExpr;
+        public string[] NumNames;
+        public string[] StrNames;
+        public string[] ObjNames;
+        public void Init() { }
+
+        public PowerOptimizer(string[] _nvn, string[] _svn, string[] _ovn) : this()
+        {
+            NumNames = _nvn;
+            StrNames = _svn;
+            ObjNames = _ovn;
+        }
+        public bool IsUnitPowerBase(OptNExprBase a)
+        {
+            OptNExprBase expr = a;
+            return (object)expr != (object)PowerExpr.Positive[0] && expr is OptNLiteralExpr && expr.res == 1;
+        }
+        public IOptExpr OptimizeExpr(IOptExpr a)
+        {
+            IOptExpr jkl = a;
+            IOptExpr asd = jkl.Optimize(NumNames, StrNames, ObjNames);
+            return asd;
+        }
+
+        protected internal PowerOptimizer()
+        {
+            Init();
+        }
+    }
+    public class ExprContextChecker
+    {
+        public HashSet<string> anvn;
+        public HashSet<string> AllStrNames;
+        public HashSet<string> AllObjNames;
+        public HashSet<string> GlobalNumNames;
+        public HashSet<string> GlobalStrNames;
+        public HashSet<string> GlobalObjNames;
+        public HashSet<string> LocalNumNames;
+        public HashSet<string> LocalStrNames;
+        public HashSet<string> lovn;
+        public Dictionary<string, ExprContextArea> NumChecks;
+        public Dictionary<string, ExprContextArea> StrChecks;
+        public void Init() { }
+        public ExprContextChecker(HashSet<string> _anvn, HashSet<string> _asvn, HashSet<string> _aovn, HashSet<string> _gnvn, HashSet<string> _gsvn, HashSet<string> _govn, HashSet<string> _lnvn, HashSet<string> _lsvn, HashSet<string> _lovn, Dictionary<string, ExprContextArea> _NumChecks, Dictionary<string, ExprContextArea> _StrChecks) : this()
+        {
+            anvn = _anvn;
+            AllStrNames = _asvn;
+            AllObjNames = _aovn;
+            GlobalNumNames = _gnvn;
+            GlobalStrNames = _gsvn;
+            GlobalObjNames = _govn;
+            LocalNumNames = _lnvn;
+            LocalStrNames = _lsvn;
+            lovn = _lovn;
+            NumChecks = _NumChecks;
+            StrChecks = _StrChecks;
+        }
+        public void DeduceTypes(IOptExpr a)
+        {
+            IOptExpr expr = a;
+            expr.DeduseVarsTypes(anvn, AllStrNames, AllObjNames, GlobalNumNames, GlobalStrNames, GlobalObjNames, LocalNumNames, LocalStrNames, lovn, true, false, NumChecks, StrChecks);
+        }
+
+        protected internal ExprContextChecker()
+        {
+            Init();
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+
+namespace ExprParser
+{
+    public class ExprTransformer
+    {
+        public Func<IOptExpr, IOptExpr> Transform;
+
+        public ExprTransformer(Func<IOptExpr, IOptExpr> _f)
+        {
+            Transform = _f;
+        }
+
+        protected internal ExprTransformer()
+        {
+        }
+    }
+
+    public class TransformTracker
+    {
+        public ExprTransformer Transformer;
+        public bool need_copy;
+
+        public OptExprBase ApplyTransform(OptExprBase a)
+        {
+            var t = a;
+            var res = Transformer.Transform(t) as OptExprBase;
+            if (t != res)
+                need_copy = true;
+            return res;
+        }
+
+        public OptExprBase ApplyTransformCopy(OptExprBase a)
+        {
+            var t = a;
+            var res = Transformer.Transform(t) as OptExprBase;
+            if (t != res)
+                need_copy = true;
+            return res;
+        }
+    }
+
+    public class OptimizeContext2
+    {
+        public String[] NumVarNames;
+        public String[] StrVarNames;
+        public String[] ObjVarNames;
+
+        public OptimizeContext2(string[] _nvn, string[] _svn, string[] _ovn)
+        {
+            NumVarNames = _nvn;
+            StrVarNames = _svn;
+            ObjVarNames = _ovn;
+        }
+
+        protected internal OptimizeContext2()
+        {
+        }
+
+        public IOptExpr OptimizeSubExpr(IOptExpr a)
+        {
+            var t = a;
+            return t.Optimize(NumVarNames, StrVarNames, ObjVarNames);
+        }
+    }
+
+}

@@ -1,0 +1,211 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using System.IO; // BinaryWriter
+using System.Text; // StringBuilder
+using PABCImpl = PABCSystem_implementation______.PABCSystem_implementation______;
+
+namespace ExprParser
+{
+    public sealed class OptSSPlusExpr : OptSExprBase, IOptPlusExpr // PositiveSum
+    {
+        public List<OptSExprBase> Positive;
+        public void InitFields()
+        { Positive = new List<OptSExprBase>(); }
+
+        
+        internal void Calc()
+        {
+            res = "";
+            for (var i = 0; i <= Positive.Count - 1; i++)
+                PABCSystem.PABCSystem.aus(ref res, Positive[i].res);
+        }
+        
+        protected internal override IOptExpr TransformAllSubExprs(Func<IOptExpr, IOptExpr> f)
+        {
+            {IOptExpr ResultExpr_ = null; {
+            bool need_copy = false;
+            
+            var Transform = new Func<OptExprBase, OptExprBase>(
+            a =>
+            {
+                var result = f(a) as OptExprBase;
+                if (a != result)
+                    need_copy = true;
+                return result;
+            });
+            
+            var _Positive = Positive.ConvertAll(a => Transform(a) as OptSExprBase);
+            
+            if (need_copy)
+            {
+                var ResultExpr = new OptSSPlusExpr();
+                ResultExpr.Positive = _Positive;
+                ResultExpr_ = ResultExpr;
+            }
+            else
+            {
+                ResultExpr_ = this;
+            }
+            }; return ResultExpr_; }
+        }
+        
+        public OptSSPlusExpr(List<OptSExprBase> Positive)
+        {
+            InitFields();
+            this.Positive = Positive;
+        }
+        
+        public override OptExprBase Copy()
+        { {OptExprBase ResultExpr = null; {
+            ResultExpr = new OptSSPlusExpr(Positive.ConvertAll(a => a.Copy() as OptSExprBase));
+        }; return ResultExpr; }}
+        
+        public IEnumerable<OptExprBase> GetPositive()
+        { {IEnumerable<OptExprBase> _T_ = null; {
+            _T_ = Positive.Cast<OptExprBase>();
+        }; return _T_; }}
+        
+        public IEnumerable<OptExprBase> GetNegative()
+        { {IEnumerable<OptExprBase> _T_ = null; {
+            _T_ = new OptExprBase[0];
+        }; return _T_; }}
+        
+        public override IOptExpr Optimize(string[] nvn, string[] svn, string[] ovn)
+        {
+            {IOptExpr ResultExpr = null; { const bool ch = true;
+            var CurrentExpr = TransformAllSubExprs(a => a.Optimize(nvn, svn, ovn)) as OptSSPlusExpr;
+            
+            OptSSPlusExpr newexpr;
+            if (CurrentExpr.Positive.Any(a => a is IOptPlusExpr))
+            {
+                newexpr = new OptSSPlusExpr();
+                foreach (var e in CurrentExpr.Positive)
+                {
+                    bool dopos = true;
+                    if (e is IOptPlusExpr plusExpr && ch)
+                    {
+                        newexpr.Positive.AddRange(plusExpr.GetPositive().Select(a => OptExprBase.AsStrExpr(a)));
+                        dopos = false;
+                    }
+                    if (dopos) newexpr.Positive.Add(e);
+                }
+            }
+            else
+                newexpr = CurrentExpr;
+            newexpr.Positive.RemoveAll(a => a is IOptLiteralExpr && (a.res == ""));
+
+            if (newexpr.Positive.Count == 1)
+                ResultExpr = newexpr.Positive[0];
+            else
+            {
+                var len = newexpr.Positive.Count(a => a is IOptLiteralExpr);
+                if (len == newexpr.Positive.Count)
+                {
+                    StringBuilder sb = new StringBuilder();
+                    foreach (var e in newexpr.Positive) PABCImpl.aux(ref sb, e.res);
+                    ResultExpr = new OptSLiteralExpr(sb.ToString());
+                }
+                else if (len < 2)
+                {
+                    ResultExpr = newexpr;
+                }
+                else
+                {
+                    OptSSPlusExpr resexpr = new OptSSPlusExpr();
+                    
+                    StringBuilder tmp_n = new StringBuilder();
+                    bool tmp_n_on = false;
+                    
+                    foreach (var e in newexpr.Positive)
+                        if (e is IOptLiteralExpr)
+                        {
+                            tmp_n_on = true;
+                            PABCImpl.aux(ref tmp_n, (e as OptSLiteralExpr).res);
+                        }
+                        else
+                        {
+                            if (tmp_n_on)
+                            {
+                                tmp_n_on = false;
+                                if (tmp_n.Length > 0)
+                                    resexpr.Positive.Add(new OptSLiteralExpr(tmp_n.ToString()));
+                                tmp_n.Clear();
+                            }
+                            resexpr.Positive.Add(e);
+                        }
+                    if (tmp_n_on)
+                    {
+                        if (tmp_n.Length > 0)
+                            resexpr.Positive.Add(new OptSLiteralExpr(tmp_n.ToString()));
+                        tmp_n.Clear();
+                    }
+                    
+                    ResultExpr = resexpr;
+                }
+            }
+            }; return ResultExpr; }
+        }
+        
+        public override void ClampLists()
+        {
+            Positive.Capacity = Positive.Count;
+            foreach (var e in Positive) e.ClampLists();
+        }
+        
+        public override void DeduseVarsTypes(HashSet<string> anvn, HashSet<string> asvn, HashSet<string> aovn, HashSet<string> gnvn, HashSet<string> gsvn, HashSet<string> govn, HashSet<string> lnvn, HashSet<string> lsvn, HashSet<string> lovn, bool CB_N, bool CB_S, Dictionary<string, ExprContextArea> NumChecks, Dictionary<string, ExprContextArea> StrChecks)
+        { { var self = this; var context = new VarTypeContext(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, NumChecks, StrChecks); {
+            if (!CB_S) throw new ConflictingExprTypesException((Type)null, null);
+            self.ExecuteOnEverySubExpr(context.RunDeduction);
+        }}}
+        
+        public override bool IsSame(IOptExpr oe)
+        { {bool _T_ = default(bool); { var te = oe as OptSSPlusExpr; if (te == null) { _T_ = false; return _T_; };
+            _T_ = ((te.Positive.Count == Positive.Count) && te.Positive.ZipTuple(Positive).All(a => a.Item1.IsSame(a.Item2)));
+        }; return _T_; }}
+        
+        public override IEnumerable<Action> GetCalc()
+        { { var _this = this; {
+            yield return () => _this.Calc();
+        }}}
+        
+        public override void Save(BinaryWriter bw)
+        {
+            bw.Write((byte)2); bw.Write((byte)2);
+            bw.Write(Positive.Count);
+            foreach (var e in Positive) e.Save(bw);
+        }
+        
+        public OptSSPlusExpr(BinaryReader br, double[] nv, string[] sv, object[] ov)
+        {
+            InitFields();
+            for (int t = 1, q = br.ReadInt32(); t <= q; t++)
+                Positive.Add(OptExprBase.Load(br, nv, sv, ov) as OptSExprBase);
+        }
+        
+        public override string ToString(string[] nvn, string[] svn, string[] ovn)
+        {
+            {string _T_ = null; { var rv = "";
+            StringBuilder sb = new StringBuilder();
+            PABCImpl.aux(ref sb, "(");
+            if (Positive.Count != 0)
+            {
+                PABCImpl.aux(ref sb, Positive[0].ToString(nvn, svn, ovn));
+                for (int g = 1, h = Positive.Count - 1; g <= h; g++)
+                {
+                    PABCImpl.aux(ref sb, "+");
+                    PABCImpl.aux(ref sb, Positive[g].ToString(nvn, svn, ovn));
+                }
+            }
+            PABCImpl.aux(ref sb, ")");
+            rv = sb.ToString();
+            _T_ = rv;
+            }; return _T_; }}
+
+        protected internal OptSSPlusExpr() { InitFields(); }
+
+        public void SetWrapper(OptExprWrapper wrapper) {
+            base.SetWrapper(wrapper);
+        }
+    }
+}
