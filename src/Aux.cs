@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace ExprParser
 {
@@ -106,5 +107,32 @@ namespace ExprParser
         {
             Init();
         }
+    }
+    public class OptimizeContext
+    {
+        public string[] NumNames;
+        public string[] StrNames;
+        public string[] ObjNames;
+
+        public OptimizeContext(string[] _nvn, string[] _svn, string[] _ovn)
+        {
+            NumNames = _nvn;
+            StrNames = _svn;
+            ObjNames = _ovn;
+        }
+        public OptNExprBase pj(OptExprBase a) { return (OptNExprBase)a; }
+        public OptNExprBase pi(OptExprBase a) { return (OptNExprBase)a; }
+        public OptNExprBase ph(OptExprBase a) { return (OptNExprBase)a; }
+        public OptNExprBase pg(OptExprBase a) { return (OptNExprBase)a; }
+    }
+    public class CalcIteratorBaseThenPositive : IEnumerable<Action>
+    {
+        public OptSNMltExpr un;
+
+        public IEnumerator<Action> GetEnumerator()
+        {
+            return un.Base.GetCalc().Concat(un.Positive.GetCalc()).Append(un.Calc).GetEnumerator();
+        }
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using PABCSystem;
-using InterpretersDatabase;
 using System.Collections;
 using System.Diagnostics.SymbolStore;
 
@@ -266,10 +265,10 @@ namespace ExprParser
         public override void DeduseVarsTypes(HashSet<string> anvn, HashSet<string> asvn, HashSet<string> aovn, HashSet<string> gnvn, HashSet<string> gsvn, HashSet<string> govn, HashSet<string> lnvn, HashSet<string> lsvn, HashSet<string> lovn, bool CB_N, bool CB_S, Dictionary<string, ExprContextArea> NumChecks, Dictionary<string, ExprContextArea> StrChecks)
         {
             var f = this;
-            var d = new VarTypeDeducer(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, NumChecks, StrChecks);
+            var d = new VarTypeContext2(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, NumChecks, StrChecks);
             if (!CB_N)
                 throw new ConflictingExprTypesException(null, null);
-            f.ExecuteOnEverySubExpr(new Action<IOptExpr>(d.pm));
+            f.ExecuteOnEverySubExpr(new Action<IOptExpr>(d.DeduceChild));
         }
 
 
@@ -298,7 +297,7 @@ namespace ExprParser
                 };
                 var e = new Action[Positive.Count];
                 for (var i = 0; i < e.Length; i += 1)
-                    e[i] = Positive[i].GetCalc().First();
+                    e[i] = (Action)Delegate.Combine(Positive[i].GetCalc().ToArray()) ?? (() => { });
                 yield return () =>
                 {
                     var t = this;
@@ -308,15 +307,15 @@ namespace ExprParser
                         t.res *= Positive[i].res;
                     }
                 };
-                e = new Action[Negative.Count];
-                for (var i = 0; i < e.Length; i += 1)
-                    e[i] = Negative[i].GetCalc().First();
+                var en = new Action[Negative.Count];
+                for (var i = 0; i < en.Length; i += 1)
+                    en[i] = (Action)Delegate.Combine(Negative[i].GetCalc().ToArray()) ?? (() => { });
                 yield return () =>
                 {
                     var t = this;
-                    for (var i = 0; i < e.Length; i += 1)
+                    for (var i = 0; i < en.Length; i += 1)
                     {
-                        e[i]();
+                        en[i]();
                         t.res /= Negative[i].res;
                     }
                 };

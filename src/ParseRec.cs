@@ -2,7 +2,6 @@ using PABCSystem;
 using System.CodeDom;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
-using InterpretersDatabase;
 
 namespace ExprParser
 {

@@ -1,5 +1,4 @@
 using System.Numerics;
-using System.Windows.Forms;
 
 namespace PABCSystem
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using PABCSystem_implementation______;
 
 namespace ExprParser
 {
@@ -198,6 +199,7 @@ namespace ExprParser
         {
             IEnumerable<System.Action> Calc()
             {
+                foreach (var a in Positive.Concat(Negative)) foreach (var c in a.GetCalc()) yield return c;
                 yield return () => this.Calc();
             }
             return Calc();

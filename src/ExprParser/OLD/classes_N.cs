@@ -288,6 +288,10 @@ Result = t.Positive.Zip(Positive, Tuple.Create).All(pair => (pair.Item1.IsSame(p
             
             return Result;
         }
+        public IEnumerable<Action> GetCalcN()
+        {
+            return Positive.Concat(Negative).SelectMany(item => item.GetCalc()).Append(Calc);
+        }
         public override void Save(System.IO.BinaryWriter bw)
         {
             bw.Write((byte)2);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO; // BinaryWriter
 using System.Text; // StringBuilder
 using PABCImpl = PABCSystem_implementation______.PABCSystem_implementation______;
+using PABCSystem_implementation______;
 
 namespace ExprParser
 {
@@ -140,6 +141,7 @@ namespace ExprParser
         
         public override IEnumerable<Action> GetCalc()
         { { var _this = this; {
+            foreach (var a in Positive.Concat(Negative)) foreach (var c in a.GetCalc()) yield return c;
             yield return
             () => _this.Calc();
         }}}

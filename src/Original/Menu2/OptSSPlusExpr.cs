@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO; // BinaryWriter
 using System.Text; // StringBuilder
 using PABCImpl = PABCSystem_implementation______.PABCSystem_implementation______;
+using PABCSystem_implementation______;
 
 namespace ExprParser
 {
@@ -154,9 +155,9 @@ namespace ExprParser
         }
         
         public override void DeduseVarsTypes(HashSet<string> anvn, HashSet<string> asvn, HashSet<string> aovn, HashSet<string> gnvn, HashSet<string> gsvn, HashSet<string> govn, HashSet<string> lnvn, HashSet<string> lsvn, HashSet<string> lovn, bool CB_N, bool CB_S, Dictionary<string, ExprContextArea> NumChecks, Dictionary<string, ExprContextArea> StrChecks)
-        { { var self = this; var context = new VarTypeContext(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, NumChecks, StrChecks); {
+        { { var self = this; var context = new TypeDeducer(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, NumChecks, StrChecks); {
             if (!CB_S) throw new ConflictingExprTypesException((Type)null, null);
-            self.ExecuteOnEverySubExpr(context.RunDeduction);
+            self.ExecuteOnEverySubExpr(context.ApplyDeduce);
         }}}
         
         public override bool IsSame(IOptExpr oe)
@@ -166,6 +167,7 @@ namespace ExprParser
         
         public override IEnumerable<Action> GetCalc()
         { { var _this = this; {
+            foreach (var a in Positive) foreach (var c in a.GetCalc()) yield return c;
             yield return () => _this.Calc();
         }}}
         

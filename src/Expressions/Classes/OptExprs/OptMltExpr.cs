@@ -126,8 +126,6 @@ namespace ExprParser
                 throw new ConflictingExprTypesException(null, null);
             Base.DeduseVarsTypes(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, false, true, NumChecks, StrChecks);
             Positive.DeduseVarsTypes(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, true, false, NumChecks, StrChecks);
-
-            ex.ExecuteOnEverySubExpr(ctx.DeduceChild);
         }
 
         public override bool IsSame(IOptExpr oe)

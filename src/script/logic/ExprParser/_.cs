@@ -19,7 +19,7 @@ namespace ExprParser
 		public OptExprBase() {
 			InitFields();
 		}
-		public static OptNExprBase AsDefinitelyNumExpr(OptExprBase o,Action ifnot) {
+		public static OptNExprBase AsDefinitelyNumExpr(OptExprBase o,Action ifnot = null) {
 			return new OptFunc_DeflyNum(new OptExprBase[]{o},ifnot!=null ? new NumFallbackAction(ifnot.Invoke) : null);
 		}
 		public static OptSExprBase AsStrExpr(OptExprBase o) {
@@ -74,7 +74,7 @@ namespace ExprParser
 		}
 		public void SetWrapper(OptExprWrapper wrapper) {
 			this.wrapper = wrapper;
-			this.ExecuteOnEverySubExpr(w=>w.wrapper=wrapper);
+			this.ExecuteOnEverySubExpr(w=>w.SetWrapper(wrapper));
 		}
 		public virtual void ClampLists() {
 			this.ExecuteOnEverySubExpr(a=>a.ClampLists());
