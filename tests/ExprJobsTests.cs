@@ -117,7 +117,7 @@ namespace Program.Tests
             Assert.Equal("((x*2)+1)", w.ToString());
             Assert.Equal("((x*2)+1)", w.Optimize(Names("x"), Names()).ToString());
             Assert.Equal("(x*2)", ((OptOPlusExpr)w.GetMain()).Positive[0].ToString());
-            Assert.Equal("(x^2)", Compile(Pow(V("x"), N(1), N(2))).ToString());
+            Assert.Equal("(x^y)", Compile(Pow(V("x"), V("y"))).ToString());
             Assert.Equal("\"a\\\"b\\\\\"", Compile(S("a\"b\\")).ToString());
         }
     }
