@@ -108,17 +108,10 @@ namespace ExprParser
             Init();
         }
     }
-    public class OptimizeContext
+    public class OptimizeContext : OptimizeContext2
     {
-        public string[] NumNames;
-        public string[] StrNames;
-        public string[] ObjNames;
-
-        public OptimizeContext(string[] _nvn, string[] _svn, string[] _ovn)
+        public OptimizeContext(string[] _nvn, string[] _svn, string[] _ovn) : base(_nvn, _svn, _ovn)
         {
-            NumNames = _nvn;
-            StrNames = _svn;
-            ObjNames = _ovn;
         }
         public OptNExprBase pj(OptExprBase a) { return (OptNExprBase)a; }
         public OptNExprBase pi(OptExprBase a) { return (OptNExprBase)a; }
