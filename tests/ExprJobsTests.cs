@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using ExprParser;
 using Xunit;
@@ -119,6 +120,9 @@ namespace Program.Tests
             Assert.Equal("(x*2)", ((OptOPlusExpr)w.GetMain()).Positive[0].ToString());
             Assert.Equal("(x^y)", Compile(Pow(V("x"), V("y"))).ToString());
             Assert.Equal("\"a\\\"b\\\\\"", Compile(S("a\"b\\")).ToString());
+            // a node that no wrapper holds, and the main of a loaded wrapper
+            Assert.Equal("(x+1)", new OptOPlusExpr(new List<OptExprBase> { new OptOVarExpr("x"), new OptNLiteralExpr(1) }, new List<OptExprBase>()).ToString());
+            Assert.Equal("((x*2)+1)", Reload(w).GetMain().ToString());
         }
     }
 }

@@ -15,6 +15,7 @@ namespace ExprParser
         public override void SetMain(OptExprBase Main)
         {
             this.Main = (T)Main;
+            Main.SetWrapper(this);
             ResetCalc();
         }
 

@@ -146,7 +146,7 @@ namespace ExprParser
 		}
 		public override String ToString() {
 			String res = "";
-			res = ToString(wrapper.n_vars_names,wrapper.s_vars_names,wrapper.o_vars_names);
+			res = ToString(wrapper?.n_vars_names,wrapper?.s_vars_names,wrapper?.o_vars_names);
 			return res;
 		}
 		public virtual String ToString(String[] nvn,String[] svn,String[] ovn) {
