@@ -67,7 +67,7 @@ public IOptExpr Collect(IOptExpr expr)
 {
 	IOptExpr result;
 	IOptExpr current = expr;
-	PABCSystem_implementation______.PABCSystem_implementation______.aux<T>(res, Evaluator.Evaluator(current));
+	res.Add(Evaluator.Evaluator(current));
 	result = current;
 	return result;
 }
@@ -444,11 +444,7 @@ public override OptExprBase Copy()
 
 public override bool IsSame(IOptExpr oe)
 {
-	bool result;
-	OptNLiteralExpr matched = default(OptNLiteralExpr), other = default(OptNLiteralExpr);
-	bool isMatch = false;
-	if (PABCSystem.PABCSystem.__TypeCheckAndAssignForIsMatch<OptNLiteralExpr>(oe, ref matched)) {isMatch = true;PABCSystem_implementation______.PABCSystem_implementation______.Deconstruct<OptNLiteralExpr>(matched, ref other);}result = (!(isMatch) ? 0 : (1) & ((other.res == res)?(1):(0))) != 0;
-	return result;
+	return oe is OptNLiteralExpr other && other.res == res;
 }
 
 public override void Save(BinaryWriter bw)
@@ -495,12 +491,8 @@ public override OptExprBase Copy()
 
 public override bool IsSame(IOptExpr oe)
 {
-	bool flag = true;
-	bool result;
-	OptSLiteralExpr matched = default(OptSLiteralExpr), other = default(OptSLiteralExpr);
-	bool isMatch = false;
-	if (PABCSystem.PABCSystem.__TypeCheckAndAssignForIsMatch<OptSLiteralExpr>(oe, ref matched)) {isMatch = true;PABCSystem_implementation______.PABCSystem_implementation______.Deconstruct<OptSLiteralExpr>(matched, ref other);}result = isMatch && (flag) & (other.res == res);
-	return result;
+	return oe is OptSLiteralExpr other && other.res == res;
+
 }
 
 public override void Save(BinaryWriter bw)

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.IO; // BinaryWriter
 using System.Text; // StringBuilder
-using PABCImpl = PABCSystem_implementation______.PABCSystem_implementation______;
 using PABCSystem_implementation______;
 
 namespace ExprParser
@@ -26,7 +25,7 @@ namespace ExprParser
                 
                 StringBuilder sb = new StringBuilder();
                 for (var i = 0; i <= Positive.Count - 1; i++)
-                    PABCImpl.aux(ref sb, OptExprBase.ObjToStr(Positive[i].GetRes()));
+                    sb.Append(OptExprBase.ObjToStr(Positive[i].GetRes()));
                 res = sb.ToString();
             }
             else
@@ -168,22 +167,22 @@ namespace ExprParser
         {
             {string _T_ = null; { var rv = "";
             StringBuilder sb = new StringBuilder();
-            PABCImpl.aux(ref sb, "(");
+            sb.Append("(");
             if (Positive.Count != 0)
             {
-                PABCImpl.aux(ref sb, Positive[0].ToString(nvn, svn, ovn));
+                sb.Append(Positive[0].ToString(nvn, svn, ovn));
                 for (int t = 1, q = Positive.Count - 1; t <= q; t++)
                 {
-                    PABCImpl.aux(ref sb, "+");
-                    PABCImpl.aux(ref sb, Positive[t].ToString(nvn, svn, ovn));
+                    sb.Append("+");
+                    sb.Append(Positive[t].ToString(nvn, svn, ovn));
                 }
             }
             for (int m = 0, n = Negative.Count - 1; m <= n; m++)
             {
-                PABCImpl.aux(ref sb, "-");
-                PABCImpl.aux(ref sb, Negative[m].ToString(nvn, svn, ovn));
+                sb.Append("-");
+                sb.Append(Negative[m].ToString(nvn, svn, ovn));
             }
-            PABCImpl.aux(ref sb, ")");
+            sb.Append(")");
             rv = sb.ToString();
             _T_ = rv;
             }; return _T_; }}

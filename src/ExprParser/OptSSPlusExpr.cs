@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.IO; // BinaryWriter
 using System.Text; // StringBuilder
-using PABCImpl = PABCSystem_implementation______.PABCSystem_implementation______;
 using PABCSystem_implementation______;
 
 namespace ExprParser
@@ -19,7 +18,7 @@ namespace ExprParser
         {
             res = "";
             for (var i = 0; i <= Positive.Count - 1; i++)
-                PABCSystem.PABCSystem.aus(ref res, Positive[i].res);
+                res += Positive[i].res;
         }
         
         protected internal override IOptExpr TransformAllSubExprs(Func<IOptExpr, IOptExpr> f)
@@ -104,7 +103,7 @@ namespace ExprParser
                 if (len == newexpr.Positive.Count)
                 {
                     StringBuilder sb = new StringBuilder();
-                    foreach (var e in newexpr.Positive) PABCImpl.aux(ref sb, e.res);
+                    foreach (var e in newexpr.Positive) sb.Append(e.res);
                     ResultExpr = new OptSLiteralExpr(sb.ToString());
                 }
                 else if (len < 2)
@@ -122,7 +121,7 @@ namespace ExprParser
                         if (e is IOptLiteralExpr)
                         {
                             tmp_n_on = true;
-                            PABCImpl.aux(ref tmp_n, (e as OptSLiteralExpr).res);
+                            tmp_n.Append((e as OptSLiteralExpr).res);
                         }
                         else
                         {
@@ -189,17 +188,17 @@ namespace ExprParser
         {
             {string _T_ = null; { var rv = "";
             StringBuilder sb = new StringBuilder();
-            PABCImpl.aux(ref sb, "(");
+            sb.Append("(");
             if (Positive.Count != 0)
             {
-                PABCImpl.aux(ref sb, Positive[0].ToString(nvn, svn, ovn));
+                sb.Append(Positive[0].ToString(nvn, svn, ovn));
                 for (int g = 1, h = Positive.Count - 1; g <= h; g++)
                 {
-                    PABCImpl.aux(ref sb, "+");
-                    PABCImpl.aux(ref sb, Positive[g].ToString(nvn, svn, ovn));
+                    sb.Append("+");
+                    sb.Append(Positive[g].ToString(nvn, svn, ovn));
                 }
             }
-            PABCImpl.aux(ref sb, ")");
+            sb.Append(")");
             rv = sb.ToString();
             _T_ = rv;
             }; return _T_; }}

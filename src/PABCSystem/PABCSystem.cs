@@ -11,14 +11,6 @@ namespace PABCSystem
       return Result;
     }
     
-    public static bool __TypeCheckAndAssignForIsMatch<T>(object o, ref T r)
-    {
-      if (!(o is T t))
-        return false;
-      r = t;
-      return true;
-    }
-    
     public static void Writeln(object o)
     {
       Console.WriteLine(o);
@@ -27,11 +19,6 @@ namespace PABCSystem
     public static string Readln()
     {
       return Console.ReadLine();
-    }
-    
-    public static void aus(ref string s, string a)
-    {
-      s += a;
     }
     
     public static int IndexOf<T>(this T[] a, T v)

@@ -85,7 +85,7 @@ namespace StmParser_implementation______
       Result=new List<StmParser.StmBase>(result.Sum(CountChainStatements));
       
       foreach (var item in result) 
-        PABCSystem_implementation______.PABCSystem_implementation______.aux<StmParser.StmBase>(Result, item);
+        Result.AddRange(item);
       
       switch (GetBlockChain_res)
       {
@@ -114,10 +114,10 @@ namespace StmParser_implementation______
           break;
         case GBCResT.GBCR_found_loop:
         case GBCResT.GBCR_nonconst_context_jump: 
-          Result.InsertRange(GetBlockChain_res != GBCResT.GBCR_nonconst_context_jump ? Result.Count :Result.Count - 1, PABCSystem_implementation______.PABCSystem_implementation______.auw<StmParser.StmBase>(final_inits.Select(state.anm), ref_subs_init.Select(state.anj)));
+          Result.InsertRange(GetBlockChain_res != GBCResT.GBCR_nonconst_context_jump ? Result.Count :Result.Count - 1, final_inits.Select(state.anm).Concat(ref_subs_init.Select(state.anj)));
           break;
         case GBCResT.GBCR_all_loop: 
-          Result.AddRange(ExprStmOptContainer.GetFinalVarChain(Result.ToList(), PABCSystem_implementation______.PABCSystem_implementation______.auw<StmParser.ExprStm>(final_inits.Select(ExtractExprStm), ref_subs_init.Select(state.ani)), state.opt_proc));
+          Result.AddRange(ExprStmOptContainer.GetFinalVarChain(Result.ToList(), final_inits.Select(ExtractExprStm).Concat(ref_subs_init.Select(state.ani)), state.opt_proc));
           break;
       }
       switch (GetBlockChain_res)
@@ -128,7 +128,8 @@ namespace StmParser_implementation______
           state.ang.curr.next = null;
           break;
         case GBCResT.GBCR_found_loop:
-          PABCSystem_implementation______.PABCSystem_implementation______.aux<StmParser.StmBlock>(ref waiting, state.ang.curr.next);
+          waiting.Add(state.ang.curr.next);
+
           break;
       }
       return Result;
