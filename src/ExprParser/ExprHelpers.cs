@@ -108,16 +108,6 @@ namespace ExprParser
             Init();
         }
     }
-    public class OptimizeContext : OptimizeContext2
-    {
-        public OptimizeContext(string[] _nvn, string[] _svn, string[] _ovn) : base(_nvn, _svn, _ovn)
-        {
-        }
-        public OptNExprBase pj(OptExprBase a) { return (OptNExprBase)a; }
-        public OptNExprBase pi(OptExprBase a) { return (OptNExprBase)a; }
-        public OptNExprBase ph(OptExprBase a) { return (OptNExprBase)a; }
-        public OptNExprBase pg(OptExprBase a) { return (OptNExprBase)a; }
-    }
     public class CalcIteratorBaseThenPositive : IEnumerable<Action>
     {
         public OptSNMltExpr un;

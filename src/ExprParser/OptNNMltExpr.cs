@@ -136,7 +136,6 @@ namespace ExprParser
         public override IOptExpr Optimize(string[] nvn, string[] svn, string[] ovn)
         {
             IOptExpr Result;
-            var ctx = new OptimizeContext(nvn, svn, ovn);
             void AddPositiveFactors(OptNNMltExpr f1, List<OptNExprBase> lst)
             {
                 foreach (var a in lst)
@@ -144,8 +143,8 @@ namespace ExprParser
                     var ok = true;
                     if (a is IOptMltExpr b)
                     {
-                        f1.Positive.AddRange(b.GetPositive().Select(new Func<OptExprBase, OptNExprBase>(ctx.pj)));
-                        f1.Negative.AddRange(b.GetNegative().Select(new Func<OptExprBase, OptNExprBase>(ctx.pi)));
+                        f1.Positive.AddRange(b.GetPositive().Cast<OptNExprBase>());
+                        f1.Negative.AddRange(b.GetNegative().Cast<OptNExprBase>());
                         ok = false;
                     }
                     if (ok)
@@ -160,8 +159,8 @@ namespace ExprParser
                     var ok = true;
                     if (a is IOptMltExpr b)
                     {
-                        f2.Negative.AddRange(b.GetPositive().Select(new Func<OptExprBase, OptNExprBase>(ctx.ph)));
-                        f2.Positive.AddRange(b.GetNegative().Select(new Func<OptExprBase, OptNExprBase>(ctx.pg)));
+                        f2.Negative.AddRange(b.GetPositive().Cast<OptNExprBase>());
+                        f2.Positive.AddRange(b.GetNegative().Cast<OptNExprBase>());
                         ok = false;
                     }
                     if (ok)
@@ -265,7 +264,7 @@ namespace ExprParser
         public override void DeduseVarsTypes(HashSet<string> anvn, HashSet<string> asvn, HashSet<string> aovn, HashSet<string> gnvn, HashSet<string> gsvn, HashSet<string> govn, HashSet<string> lnvn, HashSet<string> lsvn, HashSet<string> lovn, bool CB_N, bool CB_S, Dictionary<string, ExprContextArea> NumChecks, Dictionary<string, ExprContextArea> StrChecks)
         {
             var f = this;
-            var d = new VarTypeContext2(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, NumChecks, StrChecks);
+            var d = new VarTypeContext(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, NumChecks, StrChecks);
             if (!CB_N)
                 throw new ConflictingExprTypesException(null, null);
             f.ExecuteOnEverySubExpr(new Action<IOptExpr>(d.DeduceChild));

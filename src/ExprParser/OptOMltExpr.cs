@@ -99,9 +99,8 @@ namespace ExprParser
         public IEnumerable<OptExprBase> GetNegative() => Negative;
         public override IOptExpr Optimize(string[] nvn, string[] svn, string[] ovn)
         {
-            var aux_nvn_svn_ovn = new OptimizeContext2(nvn, svn, ovn);
-            System.Func<IOptExpr, IOptExpr> F = aux_nvn_svn_ovn.OptimizeSubExpr;
-            OptOMltExpr expr = this.TransformAllSubExprs(F) as OptOMltExpr;
+            var context = new OptimizeContext(nvn, svn, ovn);
+            OptOMltExpr expr = this.TransformAllSubExprs(context.OptimizeSubExpr) as OptOMltExpr;
             OptOMltExpr RES;
             if (expr.Positive.Concat(expr.Negative).Any(qwe => qwe is IOptMltExpr))
             {
@@ -147,14 +146,14 @@ namespace ExprParser
                     else PosPower.Positive.Add(AsDefinitelyNumExpr(i));
                 PosPower.Negative.AddRange(RES.Negative.Select(a => AsDefinitelyNumExpr(a)));
                 RESULT.Positive = PosPower;
-                return RESULT.Optimize(aux_nvn_svn_ovn.NumVarNames, aux_nvn_svn_ovn.StrVarNames, aux_nvn_svn_ovn.ObjVarNames);
+                return RESULT.Optimize(nvn, svn, ovn);
             }
             if (RES.Positive.Concat(RES.Negative).All(a => a is OptNExprBase || a is OptNullLiteralExpr))
             {
                 OptNNMltExpr ret = new();
                 ret.Positive = RES.Positive.ConvertAll(a => AsDefinitelyNumExpr(a));
                 ret.Negative = RES.Negative.ConvertAll(a => AsDefinitelyNumExpr(a));
-                return ret.Optimize(aux_nvn_svn_ovn.NumVarNames, aux_nvn_svn_ovn.StrVarNames, aux_nvn_svn_ovn.ObjVarNames);
+                return ret.Optimize(nvn, svn, ovn);
             }
             if (RES.Positive.Concat(RES.Negative).Count(a => a is IOptLiteralExpr) < 2)
                 return RES;

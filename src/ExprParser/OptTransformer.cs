@@ -40,20 +40,20 @@ namespace ExprParser
         }
     }
 
-    public class OptimizeContext2
+    public class OptimizeContext
     {
         public String[] NumVarNames;
         public String[] StrVarNames;
         public String[] ObjVarNames;
 
-        public OptimizeContext2(string[] _nvn, string[] _svn, string[] _ovn)
+        public OptimizeContext(string[] _nvn, string[] _svn, string[] _ovn)
         {
             NumVarNames = _nvn;
             StrVarNames = _svn;
             ObjVarNames = _ovn;
         }
 
-        protected internal OptimizeContext2()
+        protected internal OptimizeContext()
         {
         }
 

@@ -46,7 +46,7 @@ namespace ExprParser
 
     }
 
-    public class VarTypeContext2
+    public class VarTypeContext
     {
         public HashSet<string> AllNumNames;
 
@@ -78,7 +78,7 @@ namespace ExprParser
 
 
 
-        public VarTypeContext2(HashSet<string> _AllNumNames, HashSet<string> _AllStrNames, HashSet<string> _AllObjNames, HashSet<string> _GlobalNumNames, HashSet<string> _GlobalStrNames, HashSet<string> _GlobalObjNames, HashSet<string> _LocalNumNames, HashSet<string> _LocalStrNames, HashSet<string> _LocalObjNames, Dictionary<string, ExprContextArea> _NumChecks, Dictionary<string, ExprContextArea> _StrChecks)
+        public VarTypeContext(HashSet<string> _AllNumNames, HashSet<string> _AllStrNames, HashSet<string> _AllObjNames, HashSet<string> _GlobalNumNames, HashSet<string> _GlobalStrNames, HashSet<string> _GlobalObjNames, HashSet<string> _LocalNumNames, HashSet<string> _LocalStrNames, HashSet<string> _LocalObjNames, Dictionary<string, ExprContextArea> _NumChecks, Dictionary<string, ExprContextArea> _StrChecks)
         {
             Init();
             AllNumNames = _AllNumNames;
@@ -102,7 +102,7 @@ namespace ExprParser
         }
 
 
-        protected internal VarTypeContext2()
+        protected internal VarTypeContext()
         {
             Init();
         }

@@ -18,7 +18,7 @@ namespace StmParser_implementation______
   
   public class ChainBuildState
   {
-    public BlockChainContext ang;
+    public BlockChainContext context;
     
     public Dictionary<StmBlock, OptBlockBackupData> prev_bls;
     
@@ -26,29 +26,19 @@ namespace StmParser_implementation______
     
     public Func<StmBase, StmBase> opt_proc;
     
-    public StmBase anl(StmBase s)
+    public StmBase Optimize(StmBase s)
     {
       return s.Optimize(nvn, svn);
     }
     
-    public StmBase ank(StmBase s)
+    public StmBase FinalOptimize(StmBase s)
     {
       return s.FinalOptimize(nvn, svn, ovn);
     }
     
-    public ExprStm anm(ExprStmOptContainer c)
-    {
-      return c.e;
-    }
-    
-    public ExprStm ani(KeyValuePair<string, OptExprWrapper> kv)
+    public ExprStm ToExprStm(KeyValuePair<string, OptExprWrapper> kv)
     {
       return new ExprStm(kv.Key, kv.Value);
-    }
-    
-    public ExprStm anj(KeyValuePair<string, OptExprWrapper> kv)
-    {
-      return ani(kv);
     }
   }
   

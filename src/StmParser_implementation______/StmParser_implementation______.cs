@@ -57,7 +57,7 @@ namespace StmParser_implementation______
       BlockChainContext context = new BlockChainContext(curr);
       
       ChainBuildState state = new ChainBuildState();
-      state.ang = context;
+      state.context = context;
       
       state.prev_bls = new Dictionary<StmParser.StmBlock, OptBlockBackupData>();
       
@@ -75,12 +75,12 @@ namespace StmParser_implementation______
       if (allow_final_opt) 
         state.ovn = new HashSet<string>();
       else state.ovn = null;
-      Func<StmParser.StmBase, StmParser.StmBase> nfinal_opt_proc = state.anl;
+      Func<StmParser.StmBase, StmParser.StmBase> nfinal_opt_proc = state.Optimize;
       
       if (allow_final_opt) 
-        state.opt_proc = state.ank;
+        state.opt_proc = state.FinalOptimize;
       else state.opt_proc = nfinal_opt_proc;
-      GBCResT GetBlockChain_res = StmParser_implementation______.GetBlockChain(state.ang.curr, state.ang.curr, ref at_count, ref state.nvn, ref state.svn, ref state.ovn, state.prev_bls, result, ref final_inits, ref ref_subs, ref ref_subs_init, state.opt_proc, nfinal_opt_proc);
+      GBCResT GetBlockChain_res = StmParser_implementation______.GetBlockChain(state.context.curr, state.context.curr, ref at_count, ref state.nvn, ref state.svn, ref state.ovn, state.prev_bls, result, ref final_inits, ref ref_subs, ref ref_subs_init, state.opt_proc, nfinal_opt_proc);
       
       Result=new List<StmParser.StmBase>(result.Sum(CountChainStatements));
       
@@ -114,10 +114,10 @@ namespace StmParser_implementation______
           break;
         case GBCResT.GBCR_found_loop:
         case GBCResT.GBCR_nonconst_context_jump: 
-          Result.InsertRange(GetBlockChain_res != GBCResT.GBCR_nonconst_context_jump ? Result.Count :Result.Count - 1, final_inits.Select(state.anm).Concat(ref_subs_init.Select(state.anj)));
+          Result.InsertRange(GetBlockChain_res != GBCResT.GBCR_nonconst_context_jump ? Result.Count :Result.Count - 1, final_inits.Select(ExtractExprStm).Concat(ref_subs_init.Select(state.ToExprStm)));
           break;
         case GBCResT.GBCR_all_loop: 
-          Result.AddRange(ExprStmOptContainer.GetFinalVarChain(Result.ToList(), final_inits.Select(ExtractExprStm).Concat(ref_subs_init.Select(state.ani)), state.opt_proc));
+          Result.AddRange(ExprStmOptContainer.GetFinalVarChain(Result.ToList(), final_inits.Select(ExtractExprStm).Concat(ref_subs_init.Select(state.ToExprStm)), state.opt_proc));
           break;
       }
       switch (GetBlockChain_res)
@@ -125,10 +125,10 @@ namespace StmParser_implementation______
         case GBCResT.GBCR_done:
         case GBCResT.GBCR_context_halt:
         case GBCResT.GBCR_nonconst_context_jump:
-          state.ang.curr.next = null;
+          state.context.curr.next = null;
           break;
         case GBCResT.GBCR_found_loop:
-          waiting.Add(state.ang.curr.next);
+          waiting.Add(state.context.curr.next);
 
           break;
       }
