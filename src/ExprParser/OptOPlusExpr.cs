@@ -39,7 +39,6 @@ namespace ExprParser
         
         protected internal override IOptExpr TransformAllSubExprs(Func<IOptExpr, IOptExpr> f)
         {
-            {IOptExpr ResultExpr_ = null; {
             bool need_copy = false;
             
             var Transform = new Func<OptExprBase, OptExprBase>(
@@ -59,13 +58,12 @@ namespace ExprParser
                 var ResultExpr = new OptOPlusExpr();
                 ResultExpr.Positive = _Positive;
                 ResultExpr.Negative = _Negative;
-                ResultExpr_ = ResultExpr;
+                return ResultExpr;
             }
             else
             {
-                ResultExpr_ = this;
+                return this;
             }
-            }; return ResultExpr_; }
         }
         
         public OptOPlusExpr(List<OptExprBase> Positive, List<OptExprBase> Negative)
@@ -76,23 +74,23 @@ namespace ExprParser
         }
         
         public override OptExprBase Copy()
-        { {OptExprBase ResultExpr = null; {
-            ResultExpr = new OptOPlusExpr(Positive.ConvertAll(a => a.Copy()), Negative.ConvertAll(a => a.Copy()));
-        }; return ResultExpr; }}
+        {
+            return new OptOPlusExpr(Positive.ConvertAll(a => a.Copy()), Negative.ConvertAll(a => a.Copy()));
+        }
         
         public IEnumerable<OptExprBase> GetPositive()
-        { {IEnumerable<OptExprBase> _T_ = null; {
-            _T_ = Positive;
-        }; return _T_; }}
+        {
+            return Positive;
+        }
         
         public IEnumerable<OptExprBase> GetNegative()
-        { {IEnumerable<OptExprBase> _T_ = null; {
-            _T_ = Negative;
-        }; return _T_; }}
+        {
+            return Negative;
+        }
         
         public override IOptExpr Optimize(string[] nvn, string[] svn, string[] ovn)
         {
-            {IOptExpr ResultExpr = null; {
+            IOptExpr ResultExpr = null;
             var CurrentExpr = TransformAllSubExprs(a => a.Optimize(nvn, svn, ovn)) as OptOPlusExpr;
             
             if (CurrentExpr.Negative.Any(a => a is OptSExprBase))
@@ -122,7 +120,7 @@ namespace ExprParser
             }
             else
                 ResultExpr = CurrentExpr;
-            }; return ResultExpr; }
+            return ResultExpr;
         }
         
         public override void ClampLists()
@@ -134,16 +132,17 @@ namespace ExprParser
         }
         
         public override bool IsSame(IOptExpr oe)
-        { {bool _T_ = default(bool); { var te = oe as OptOPlusExpr; if (te == null) { _T_ = false; return _T_; };
-            _T_ = ((te.Positive.Count == Positive.Count) && (te.Negative.Count == Negative.Count) && te.Positive.ZipTuple(Positive).All(a => a.Item1.IsSame(a.Item2)) && te.Negative.ZipTuple(Negative).All(a => a.Item1.IsSame(a.Item2)));
-        }; return _T_; }}
+        {
+            var te = oe as OptOPlusExpr; if (te == null) return false;
+            return ((te.Positive.Count == Positive.Count) && (te.Negative.Count == Negative.Count) && te.Positive.ZipTuple(Positive).All(a => a.Item1.IsSame(a.Item2)) && te.Negative.ZipTuple(Negative).All(a => a.Item1.IsSame(a.Item2)));
+        }
         
         public override IEnumerable<Action> GetCalc()
-        { { var _this = this; {
+        {
             foreach (var a in Positive.Concat(Negative)) foreach (var c in a.GetCalc()) yield return c;
             yield return
-            () => _this.Calc();
-        }}}
+            () => Calc();
+        }
         
         public override void Save(BinaryWriter bw)
         {
@@ -165,7 +164,6 @@ namespace ExprParser
         
         public override string ToString(string[] nvn, string[] svn, string[] ovn)
         {
-            {string _T_ = null; { var rv = "";
             StringBuilder sb = new StringBuilder();
             sb.Append("(");
             if (Positive.Count != 0)
@@ -183,9 +181,8 @@ namespace ExprParser
                 sb.Append(Negative[m].ToString(nvn, svn, ovn));
             }
             sb.Append(")");
-            rv = sb.ToString();
-            _T_ = rv;
-            }; return _T_; }}
+            return sb.ToString();
+        }
 
         protected internal OptOPlusExpr() { InitFields(); }
 

@@ -23,7 +23,6 @@ namespace ExprParser
         
         protected internal override IOptExpr TransformAllSubExprs(Func<IOptExpr, IOptExpr> f)
         {
-            {IOptExpr ResultExpr_ = null; {
             bool need_copy = false;
             
             var Transform = new Func<OptExprBase, OptExprBase>(
@@ -41,13 +40,12 @@ namespace ExprParser
             {
                 var ResultExpr = new OptSSPlusExpr();
                 ResultExpr.Positive = _Positive;
-                ResultExpr_ = ResultExpr;
+                return ResultExpr;
             }
             else
             {
-                ResultExpr_ = this;
+                return this;
             }
-            }; return ResultExpr_; }
         }
         
         public OptSSPlusExpr(List<OptSExprBase> Positive)
@@ -57,23 +55,23 @@ namespace ExprParser
         }
         
         public override OptExprBase Copy()
-        { {OptExprBase ResultExpr = null; {
-            ResultExpr = new OptSSPlusExpr(Positive.ConvertAll(a => a.Copy() as OptSExprBase));
-        }; return ResultExpr; }}
+        {
+            return new OptSSPlusExpr(Positive.ConvertAll(a => a.Copy() as OptSExprBase));
+        }
         
         public IEnumerable<OptExprBase> GetPositive()
-        { {IEnumerable<OptExprBase> _T_ = null; {
-            _T_ = Positive.Cast<OptExprBase>();
-        }; return _T_; }}
+        {
+            return Positive.Cast<OptExprBase>();
+        }
         
         public IEnumerable<OptExprBase> GetNegative()
-        { {IEnumerable<OptExprBase> _T_ = null; {
-            _T_ = new OptExprBase[0];
-        }; return _T_; }}
+        {
+            return new OptExprBase[0];
+        }
         
         public override IOptExpr Optimize(string[] nvn, string[] svn, string[] ovn)
         {
-            {IOptExpr ResultExpr = null; { const bool ch = true;
+            IOptExpr ResultExpr = null;
             var CurrentExpr = TransformAllSubExprs(a => a.Optimize(nvn, svn, ovn)) as OptSSPlusExpr;
             
             OptSSPlusExpr newexpr;
@@ -83,7 +81,7 @@ namespace ExprParser
                 foreach (var e in CurrentExpr.Positive)
                 {
                     bool dopos = true;
-                    if (e is IOptPlusExpr plusExpr && ch)
+                    if (e is IOptPlusExpr plusExpr)
                     {
                         newexpr.Positive.AddRange(plusExpr.GetPositive().Select(a => OptExprBase.AsStrExpr(a)));
                         dopos = false;
@@ -144,7 +142,7 @@ namespace ExprParser
                     ResultExpr = resexpr;
                 }
             }
-            }; return ResultExpr; }
+            return ResultExpr;
         }
         
         public override void ClampLists()
@@ -154,21 +152,23 @@ namespace ExprParser
         }
         
         public override void DeduseVarsTypes(HashSet<string> anvn, HashSet<string> asvn, HashSet<string> aovn, HashSet<string> gnvn, HashSet<string> gsvn, HashSet<string> govn, HashSet<string> lnvn, HashSet<string> lsvn, HashSet<string> lovn, bool CB_N, bool CB_S, Dictionary<string, ExprContextArea> NumChecks, Dictionary<string, ExprContextArea> StrChecks)
-        { { var self = this; var context = new TypeDeducer(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, NumChecks, StrChecks); {
-            if (!CB_S) throw new ConflictingExprTypesException((Type)null, null);
-            self.ExecuteOnEverySubExpr(context.ApplyDeduce);
-        }}}
+        {
+            var context = new TypeDeducer(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, NumChecks, StrChecks);
+            if (!CB_S) throw new ConflictingExprTypesException(null, null);
+            ExecuteOnEverySubExpr(context.ApplyDeduce);
+        }
         
         public override bool IsSame(IOptExpr oe)
-        { {bool _T_ = default(bool); { var te = oe as OptSSPlusExpr; if (te == null) { _T_ = false; return _T_; };
-            _T_ = ((te.Positive.Count == Positive.Count) && te.Positive.ZipTuple(Positive).All(a => a.Item1.IsSame(a.Item2)));
-        }; return _T_; }}
+        {
+            var te = oe as OptSSPlusExpr; if (te == null) return false;
+            return ((te.Positive.Count == Positive.Count) && te.Positive.ZipTuple(Positive).All(a => a.Item1.IsSame(a.Item2)));
+        }
         
         public override IEnumerable<Action> GetCalc()
-        { { var _this = this; {
+        {
             foreach (var a in Positive) foreach (var c in a.GetCalc()) yield return c;
-            yield return () => _this.Calc();
-        }}}
+            yield return () => Calc();
+        }
         
         public override void Save(BinaryWriter bw)
         {
@@ -186,7 +186,6 @@ namespace ExprParser
         
         public override string ToString(string[] nvn, string[] svn, string[] ovn)
         {
-            {string _T_ = null; { var rv = "";
             StringBuilder sb = new StringBuilder();
             sb.Append("(");
             if (Positive.Count != 0)
@@ -199,9 +198,8 @@ namespace ExprParser
                 }
             }
             sb.Append(")");
-            rv = sb.ToString();
-            _T_ = rv;
-            }; return _T_; }}
+            return sb.ToString();
+        }
 
         protected internal OptSSPlusExpr() { InitFields(); }
 
