@@ -23,35 +23,27 @@ for (int i = 0; i<= Positive.Count - 1; i++)
                 
 this.res = this.res +(Positive[i].res);
             }
-;
             
 for (int i = 0; i<= Negative.Count - 1; i++)
             {
                 
 this.res = this.res -(Negative[i].res);
             }
-;
         }
         protected internal override IOptExpr TransformAllSubExprs(Func<IOptExpr,IOptExpr> f)
         {
-            IOptExpr Result = default(IOptExpr);
-                        var mapPositive = new Func<OptNExprBase,OptNExprBase>(item => (OptNExprBase)(f(item)));
-            var mapNegative = new Func<OptNExprBase,OptNExprBase>(item => (OptNExprBase)(f(item)));
             var need_copy = false;
-            var newPositive = Positive.ConvertAll(item => { var mappedPos = mapPositive(item); if (!(ReferenceEquals(item, mappedPos))) need_copy = true; return mappedPos; });
-            var newNegative = Negative.ConvertAll(item => { var mappedNeg = mapNegative(item); if (!(ReferenceEquals(item, mappedNeg))) need_copy = true; return mappedNeg; });
-                        if (need_copy)
+            var newPositive = Positive.ConvertAll(item => { var mappedPos = (OptNExprBase)f(item); if (!(ReferenceEquals(item, mappedPos))) need_copy = true; return mappedPos; });
+            var newNegative = Negative.ConvertAll(item => { var mappedNeg = (OptNExprBase)f(item); if (!(ReferenceEquals(item, mappedNeg))) need_copy = true; return mappedNeg; });
+            if (need_copy)
             {
                 var copy = new OptNNPlusExpr();
                 copy.Positive = newPositive;
                 copy.Negative = newNegative;
-                Result = copy;
+                return copy;
             }
             else 
-                Result = this;
-            ;
-            
-            return Result;
+                return this;
         }
         public OptNNPlusExpr(List<OptNExprBase> Positive, List<OptNExprBase> Negative)
         {
@@ -61,40 +53,27 @@ this.res = this.res -(Negative[i].res);
         }
         public override OptExprBase Copy()
         {
-            OptExprBase result = (OptExprBase)(null);
-                        result = new OptNNPlusExpr(Positive.ConvertAll(item => ((OptNExprBase)((OptExprBase)item.Copy()))), Negative.ConvertAll(item => ((OptNExprBase)((OptExprBase)item.Copy()))));
-            
-            return result;
+            return new OptNNPlusExpr(Positive.ConvertAll(item => (OptNExprBase)item.Copy()), Negative.ConvertAll(item => (OptNExprBase)item.Copy()));
         }
         public IEnumerable<OptExprBase> GetPositive()
         {
-            IEnumerable<OptExprBase> Result = default(IEnumerable<OptExprBase>);
-                        Result = Positive.Cast<OptExprBase>();
-            
-            return Result;
+            return Positive.Cast<OptExprBase>();
         }
         public IEnumerable<OptExprBase> GetNegative()
         {
-            IEnumerable<OptExprBase> Result = default(IEnumerable<OptExprBase>);
-                        Result = Negative.Cast<OptExprBase>();
-            
-            return Result;
+            return Negative.Cast<OptExprBase>();
         }
         public override IOptExpr Optimize(string[] nvn, string[] svn, string[] ovn)
         {
             IOptExpr Result = default(IOptExpr);
-                        var optimizeSub = new Func<IOptExpr,IOptExpr>(item => (IOptExpr)(item.Optimize(nvn,svn,ovn)));
-            var tmp = TransformAllSubExprs(optimizeSub) as OptNNPlusExpr;
+            var tmp = TransformAllSubExprs(item => item.Optimize(nvn,svn,ovn)) as OptNNPlusExpr;
             OptNNPlusExpr cmp;
             if ((Enumerable.Any(tmp.Positive.Concat(tmp.Negative), item => (item is IOptPlusExpr))))
             {
                 cmp = new OptNNPlusExpr();
-                var l = tmp.Positive;
                 
-foreach (var item in l)
+foreach (var item in tmp.Positive)
                 {
-                    
-{
                         var need_add = true;
                         if (item is OptNNPlusExpr nested)
                         {
@@ -104,20 +83,14 @@ cmp.Positive.AddRange(nested.Positive);
                             
 cmp.Negative.AddRange(nested.Negative);
                         }
-                        ;
                         
 if (need_add)
                             
 cmp.Positive.Add(item);
-                    }
                 }
-;
-                var l2 = tmp.Negative;
                 
-foreach (var item in l2)
+foreach (var item in tmp.Negative)
                 {
-                    
-{
                         var need_add = true;
                         if (item is OptNNPlusExpr nested)
                         {
@@ -127,18 +100,14 @@ cmp.Negative.AddRange(nested.Positive);
                             
 cmp.Positive.AddRange(nested.Negative);
                         }
-                        ;
                         
 if (need_add)
                             
 cmp.Negative.Add(item);
-                    }
                 }
-                ;
             }
             else 
                 cmp = tmp;
-            ;
             
             
 cmp.Positive.RemoveAll(item=> (item is IOptLiteralExpr) && (item.res==0));
@@ -155,22 +124,18 @@ else
                 if ((l1 == cmp.Positive.Count) && (l4 == cmp.Negative.Count))
                 {
                     var r = new OptNLiteralExpr();
-                    var l3 = cmp.Positive;
                     
-foreach (var item in l3)
+foreach (var item in cmp.Positive)
                     {
                         
 r.res = r.res +item.res;
                     }
-;
-                    var l5 = cmp.Negative;
                     
-foreach (var item in l5)
+foreach (var item in cmp.Negative)
                     {
                         
 r.res = r.res -item.res;
                     }
-                    ;
                     
 Result = r;
                 }
@@ -182,10 +147,9 @@ Result = cmp;
 else 
                 {
                     var res = new OptNNPlusExpr();
-                    var val = (double)(0);
-                    var l6 = cmp.Positive;
+                    var val = 0.0;
                     
-foreach (var item in l6)
+foreach (var item in cmp.Positive)
                     {
                         
 if (item is IOptLiteralExpr)
@@ -196,10 +160,8 @@ else
                             
 res.Positive.Add(item);
                     }
-;
-                    var l7 = cmp.Negative;
                     
-foreach (var item in l7)
+foreach (var item in cmp.Negative)
                     {
                         
 if (item is IOptLiteralExpr)
@@ -211,7 +173,6 @@ else
 res.Negative.Add(item);
                     }
 
-                    ;
                     
 if (val != 0)
                         
@@ -219,9 +180,7 @@ res.Positive.Add(new OptNLiteralExpr(val));
                     
 Result = res;
                 }
-                ;
             }
-;
             
             return Result;
         }
@@ -229,17 +188,14 @@ Result = res;
         {
             Positive.Capacity = Positive.Count();
             Negative.Capacity = Negative.Count();
-            var l = Positive;
             
-foreach (var item in l)
+foreach (var item in Positive)
             {
                 
 item.ClampLists();
             }
-;
-            var l1 = Negative;
             
-foreach (var item in l1)
+foreach (var item in Negative)
             {
                 
 item.ClampLists();
@@ -247,22 +203,16 @@ item.ClampLists();
         }
         public override void DeduseVarsTypes(HashSet<string> anvn, HashSet<string> asvn, HashSet<string> aovn, HashSet<string> gnvn, HashSet<string> gsvn, HashSet<string> govn, HashSet<string> lnvn, HashSet<string> lsvn, HashSet<string> lovn, bool CB_N, bool CB_S, Dictionary<string,ExprContextArea> NumChecks, Dictionary<string,ExprContextArea> StrChecks)
         {
-            var obj = (OptNNPlusExpr)(this);
             var deduce = new Action<IOptExpr>(item => 
 {item.DeduseVarsTypes(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, true, false, NumChecks, StrChecks);});
-            {
                 if (!CB_N)
                     
 throw new ConflictingExprTypesException(null, null);
-            }
-            ;
             
-obj.ExecuteOnEverySubExpr(deduce);
+ExecuteOnEverySubExpr(deduce);
         }
         public override bool IsSame(IOptExpr oe)
         {
-            bool Result = default(bool);
-                        {
                 if (!(oe is OptNNPlusExpr t))
                     
 return false;
@@ -275,18 +225,11 @@ if (!(t.Negative.Count() == Negative.Count()))
                     
 return false;
                 
-Result = t.Positive.Zip(Positive, Tuple.Create).All(pair => (pair.Item1.IsSame(pair.Item2)))         && true & t.Negative.Zip(Negative, Tuple.Create).All(pair => (pair.Item1.IsSame(pair.Item2)));
-            }
-            ;
-            
-            return Result;
+return t.Positive.Zip(Positive, Tuple.Create).All(pair => (pair.Item1.IsSame(pair.Item2))) && t.Negative.Zip(Negative, Tuple.Create).All(pair => (pair.Item1.IsSame(pair.Item2)));
         }
         public override IEnumerable<Action> GetCalc()
         {
-            IEnumerable<Action> Result = default(IEnumerable<Action>);
-                        Result = GetCalcN();
-            
-            return Result;
+            return GetCalcN();
         }
         public IEnumerable<Action> GetCalcN()
         {
@@ -297,18 +240,15 @@ Result = t.Positive.Zip(Positive, Tuple.Create).All(pair => (pair.Item1.IsSame(p
             bw.Write((byte)2);
             bw.Write((byte)1);
             bw.Write(Positive.Count());
-            var l = Positive;
             
-foreach (var item in l)
+foreach (var item in Positive)
             {
                 
 item.Save(bw);
             }
-;
             bw.Write(Negative.Count());
-            var l1 = Negative;
             
-foreach (var item in l1)
+foreach (var item in Negative)
             {
                 
 item.Save(bw);
@@ -324,7 +264,6 @@ for (int i = 1; i<= positiveCount; i++)
                 
 Positive.Add((OptNExprBase)(OptExprBase.Load(br, nv, sv, ov)));
             }
-;
             var negativeCount = br.ReadInt32();
             
 for (int i = 1; i<= negativeCount; i++)
@@ -335,8 +274,7 @@ Negative.Add((OptNExprBase)(OptExprBase.Load(br, nv, sv, ov)));
         }
         public override string ToString(string[] nvn, string[] svn, string[] ovn)
         {
-            string Result = "";
-                        StringBuilder sb = new System.Text.StringBuilder();
+            StringBuilder sb = new StringBuilder();
             sb.Append(@"(");
             if (Positive.Count > 0)
             {
@@ -345,30 +283,18 @@ sb.Append(Positive[0].ToString(nvn,svn,ovn));
                 
 for (int i = 1; i<= Positive.Count - 1; i++)
                 {
-                    
-{
                         sb.Append(@"+");
                         sb.Append(Positive[i].ToString(nvn,svn,ovn));
-
-                    }
                 }
-;
             }
-            ;
             
 for (int i = 0; i<= Negative.Count - 1; i++)
             {
-                
-{
                     sb.Append(@"-");
                     sb.Append(Negative[i].ToString(nvn,svn,ovn));
-                }
             }
-;
             sb.Append(@")");
-            Result = sb.ToString();
-            
-            return Result;
+            return sb.ToString();
         }
         protected internal OptNNPlusExpr()
         {
