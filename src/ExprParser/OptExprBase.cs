@@ -120,9 +120,9 @@ namespace ExprParser
 				case 4: res = new OptOPlusExpr(br,nv,sv,ov);break;
 				default: throw new InvalidExprTException(mode,n);
 				}break;
-			case 3: switch(n) {
+			case (byte)Bin.OpsBin.MltBin: switch(n) {
 				case 1: res = new OptNNMltExpr(br,nv,sv,ov);break;
-				case 2: res = new OptSNMltExpr(br,nv,sv,ov);break;
+				case (byte)Bin.OpsBin.SMLTN: res = new OptSNMltExpr(br,nv,sv,ov);break;
 				case 4: res = new OptOMltExpr(br,nv,sv,ov);break;
 				default: throw new InvalidExprTException(mode,n);
 				}break;

@@ -326,7 +326,7 @@ namespace ExprParser
 
         public override void Save(BinaryWriter bw)
         {
-            bw.Write((byte)3);
+            bw.Write((byte)Bin.OpsBin.MltBin);
             bw.Write((byte)1);
             bw.Write(Positive.Count);
             foreach (var pi in Positive)

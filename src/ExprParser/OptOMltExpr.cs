@@ -206,7 +206,7 @@ namespace ExprParser
 
         public override void Save(System.IO.BinaryWriter bw)
         {
-            bw.Write((byte)3);
+            bw.Write((byte)Bin.OpsBin.MltBin);
             bw.Write((byte)4);
             bw.Write(Positive.Count);
             foreach (OptExprBase n in Positive) n.Save(bw);
