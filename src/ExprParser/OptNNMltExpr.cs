@@ -41,12 +41,11 @@ namespace ExprParser
         protected internal override IOptExpr TransformAllSubExprs(Func<IOptExpr, IOptExpr> f)
         {
             IOptExpr Result;
-            var g = f;
             bool need_copy = false;
             var res1 = Positive.ConvertAll((OptNExprBase a) =>
             {
                 OptNExprBase Result;
-                var z = (OptNExprBase)((OptExprBase)(g(a)));
+                var z = (OptNExprBase)f(a);
                 if (!need_copy && (z != a))
                 {
                     need_copy = true;
@@ -57,7 +56,7 @@ namespace ExprParser
             var res2 = Negative.ConvertAll((OptNExprBase a) =>
             {
                 OptNExprBase Result;
-                var z = (OptNExprBase)((OptExprBase)(g(a)));
+                var z = (OptNExprBase)f(a);
                 if (!need_copy && (z != a))
                 {
                     need_copy = true;
@@ -107,29 +106,13 @@ namespace ExprParser
 
         public IEnumerable<OptExprBase> GetPositive()
         {
-            IEnumerable<OptExprBase> Result;
-            Result = Positive.Select((OptNExprBase a) =>
-            {
-                OptExprBase Result;
-                var r = a as OptExprBase;
-                Result = r;
-                return Result;
-            });
-            return Result;
+            return Positive.Cast<OptExprBase>();
         }
 
 
         public IEnumerable<OptExprBase> GetNegative()
         {
-            IEnumerable<OptExprBase> Result;
-            Result = Negative.Select((OptNExprBase a) =>
-            {
-                OptExprBase Result;
-                var r = a as OptExprBase;
-                Result = r;
-                return Result;
-            });
-            return Result;
+            return Negative.Cast<OptExprBase>();
         }
 
 
@@ -263,11 +246,10 @@ namespace ExprParser
 
         public override void DeduseVarsTypes(HashSet<string> anvn, HashSet<string> asvn, HashSet<string> aovn, HashSet<string> gnvn, HashSet<string> gsvn, HashSet<string> govn, HashSet<string> lnvn, HashSet<string> lsvn, HashSet<string> lovn, bool CB_N, bool CB_S, Dictionary<string, ExprContextArea> NumChecks, Dictionary<string, ExprContextArea> StrChecks)
         {
-            var f = this;
-            var d = new VarTypeContext(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, NumChecks, StrChecks);
+            var context = new VarTypeContext(anvn, asvn, aovn, gnvn, gsvn, govn, lnvn, lsvn, lovn, NumChecks, StrChecks);
             if (!CB_N)
                 throw new ConflictingExprTypesException(null, null);
-            f.ExecuteOnEverySubExpr(new Action<IOptExpr>(d.DeduceChild));
+            ExecuteOnEverySubExpr(context.DeduceChild);
         }
 
 
@@ -291,19 +273,17 @@ namespace ExprParser
             {
                 yield return () =>
                 {
-                    var t = this;
-                    t.res = 1;
+                    res = 1;
                 };
                 var e = new Action[Positive.Count];
                 for (var i = 0; i < e.Length; i += 1)
                     e[i] = (Action)Delegate.Combine(Positive[i].GetCalc().ToArray()) ?? (() => { });
                 yield return () =>
                 {
-                    var t = this;
                     for (var i = 0; i < e.Length; i += 1)
                     {
                         e[i]();
-                        t.res *= Positive[i].res;
+                        res *= Positive[i].res;
                     }
                 };
                 var en = new Action[Negative.Count];
@@ -311,11 +291,10 @@ namespace ExprParser
                     en[i] = (Action)Delegate.Combine(Negative[i].GetCalc().ToArray()) ?? (() => { });
                 yield return () =>
                 {
-                    var t = this;
                     for (var i = 0; i < en.Length; i += 1)
                     {
                         en[i]();
-                        t.res /= Negative[i].res;
+                        res /= Negative[i].res;
                     }
                 };
             }
@@ -351,36 +330,26 @@ namespace ExprParser
 
         public override string ToString(string[] nvn, string[] svn, string[] ovn)
         {
-            string Result;
-            var s = "";
-            var f = new StringBuilder();
-            string aux(string a)
-            {
-                string Result;
-                f.Append(Result = a);
-                return Result;
-            }
-            aux("(");
+            var sb = new StringBuilder();
+            sb.Append("(");
             if (Positive.Count != 0)
             {
-                aux(Positive[0].ToString(nvn, svn, ovn));
+                sb.Append(Positive[0].ToString(nvn, svn, ovn));
                 for (var i = 1; i <= Positive.Count - 1; i += 1)
                 {
-                    aux("*");
-                    aux(Positive[i].ToString(nvn, svn, ovn));
+                    sb.Append("*");
+                    sb.Append(Positive[i].ToString(nvn, svn, ovn));
                 }
             }
             else
-                aux("1");
+                sb.Append("1");
             for (var i = 0; i <= Negative.Count - 1; i += 1)
             {
-                aux("/");
-                aux(Negative[i].ToString(nvn, svn, ovn));
+                sb.Append("/");
+                sb.Append(Negative[i].ToString(nvn, svn, ovn));
             }
-            aux(")");
-            s = f.ToString();
-            Result = s;
-            return Result;
+            sb.Append(")");
+            return sb.ToString();
         }
 
 
