@@ -27,9 +27,8 @@ namespace ExprParser
 
         public OptNExprBase TransformNumeric(OptNExprBase a)
         {
-            OptNExprBase c = a;
-            OptNExprBase d = (Holder.Transform(c) as OptNExprBase);
-            if (!((object)c == (object)d)) { need_copy = true; }
+            OptNExprBase d = Holder.Transform(a) as OptNExprBase;
+            if (a != d) { need_copy = true; }
             return d;
         }
 
@@ -54,14 +53,11 @@ namespace ExprParser
         }
         public bool IsUnitPowerBase(OptNExprBase a)
         {
-            OptNExprBase expr = a;
-            return (object)expr != (object)PowerExpr.Positive[0] && expr is OptNLiteralExpr && expr.res == 1;
+            return a != PowerExpr.Positive[0] && a is OptNLiteralExpr && a.res == 1;
         }
         public IOptExpr OptimizeExpr(IOptExpr a)
         {
-            IOptExpr jkl = a;
-            IOptExpr asd = jkl.Optimize(NumNames, StrNames, ObjNames);
-            return asd;
+            return a.Optimize(NumNames, StrNames, ObjNames);
         }
 
         protected internal PowerOptimizer()
@@ -99,8 +95,7 @@ namespace ExprParser
         }
         public void DeduceTypes(IOptExpr a)
         {
-            IOptExpr expr = a;
-            expr.DeduseVarsTypes(anvn, AllStrNames, AllObjNames, GlobalNumNames, GlobalStrNames, GlobalObjNames, LocalNumNames, LocalStrNames, lovn, true, false, NumChecks, StrChecks);
+            a.DeduseVarsTypes(anvn, AllStrNames, AllObjNames, GlobalNumNames, GlobalStrNames, GlobalObjNames, LocalNumNames, LocalStrNames, lovn, true, false, NumChecks, StrChecks);
         }
 
         protected internal ExprContextChecker()

@@ -70,12 +70,12 @@ namespace ExprParser
 
         protected internal override IOptExpr TransformAllSubExprs(System.Func<IOptExpr, IOptExpr> f)
         {
-            var a_need_copy = new TransformTracker();
-            a_need_copy.Transformer = new ExprTransformer(f);
-            a_need_copy.need_copy = false;
-            var FPositive = Positive.ConvertAll<OptExprBase>(a_need_copy.ApplyTransformCopy);
-            var FNegative = Negative.ConvertAll<OptExprBase>(a_need_copy.ApplyTransform);
-            if (a_need_copy.need_copy) return new OptOMltExpr()
+            var tracker = new TransformTracker();
+            tracker.Transformer = new ExprTransformer(f);
+            tracker.need_copy = false;
+            var FPositive = Positive.ConvertAll<OptExprBase>(tracker.ApplyTransformCopy);
+            var FNegative = Negative.ConvertAll<OptExprBase>(tracker.ApplyTransform);
+            if (tracker.need_copy) return new OptOMltExpr()
             {
                 Positive = FPositive,
                 Negative = FNegative,

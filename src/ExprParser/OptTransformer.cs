@@ -23,18 +23,16 @@ namespace ExprParser
 
         public OptExprBase ApplyTransform(OptExprBase a)
         {
-            var t = a;
-            var res = Transformer.Transform(t) as OptExprBase;
-            if (t != res)
+            var res = Transformer.Transform(a) as OptExprBase;
+            if (a != res)
                 need_copy = true;
             return res;
         }
 
         public OptExprBase ApplyTransformCopy(OptExprBase a)
         {
-            var t = a;
-            var res = Transformer.Transform(t) as OptExprBase;
-            if (t != res)
+            var res = Transformer.Transform(a) as OptExprBase;
+            if (a != res)
                 need_copy = true;
             return res;
         }
@@ -59,8 +57,7 @@ namespace ExprParser
 
         public IOptExpr OptimizeSubExpr(IOptExpr a)
         {
-            var t = a;
-            return t.Optimize(NumVarNames, StrVarNames, ObjVarNames);
+            return a.Optimize(NumVarNames, StrVarNames, ObjVarNames);
         }
     }
 

@@ -32,10 +32,7 @@ namespace ExprParser
 
         public IOptExpr OptimizeChild(IOptExpr a)
         {
-            IOptExpr Result;
-            var c1 = a;
-            Result = c1.Optimize(NumNames, StrNames, ObjNames);
-            return Result;
+            return a.Optimize(NumNames, StrNames, ObjNames);
         }
 
 
@@ -97,8 +94,7 @@ namespace ExprParser
 
         public void DeduceChild(IOptExpr a)
         {
-            var c1 = a;
-            c1.DeduseVarsTypes(AllNumNames, AllStrNames, AllObjNames, GlobalNumNames, GlobalStrNames, GlobalObjNames, LocalNumNames, LocalStrNames, LocalObjNames, true, false, NumChecks, StrChecks);
+            a.DeduseVarsTypes(AllNumNames, AllStrNames, AllObjNames, GlobalNumNames, GlobalStrNames, GlobalObjNames, LocalNumNames, LocalStrNames, LocalObjNames, true, false, NumChecks, StrChecks);
         }
 
 
