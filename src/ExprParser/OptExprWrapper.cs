@@ -76,7 +76,6 @@ namespace ExprParser
         }
         public OptExprWrapper Optimize(HashSet<string> gnvn, HashSet<string> gsvn)
         {
-            var wr = this;
             OptExprWrapper res;
             var e = GetMain().UnFixVarExprs(n_vars_names, s_vars_names, o_vars_names);
             HashSet<string> nvn = gnvn;
@@ -123,7 +122,7 @@ namespace ExprParser
             e = e.FixVarExprs(n_vars_arr, s_vars_arr, o_vars_arr, n_vars_name_arr, s_vars_name_arr, o_vars_name_arr);
             e = e.Optimize(n_vars_name_arr, s_vars_name_arr, o_vars_name_arr);
 
-            res = wr.GetOptInst(e, nc, sc);
+            res = GetOptInst(e, nc, sc);
 
             if (res == this)
                 return res;
@@ -140,7 +139,6 @@ namespace ExprParser
         }
         public OptExprWrapper FinalOptimize(HashSet<string> gnvn, HashSet<string> gsvn, HashSet<string> govn)
         {
-            var wr = this;
             OptExprWrapper res;
             var e = GetMain().UnFixVarExprs(n_vars_names, s_vars_names, o_vars_names);
             HashSet<string> nvn = gnvn;
@@ -176,7 +174,7 @@ namespace ExprParser
             e = e.FinalFixVarExprs(n_vars_arr, s_vars_arr, o_vars_arr, n_vars_name_arr, s_vars_name_arr, o_vars_name_arr);
             e = e.Optimize(n_vars_name_arr, s_vars_name_arr, o_vars_name_arr);
 
-            res = wr.GetOptInst(e, nc, sc);
+            res = GetOptInst(e, nc, sc);
 
             if (res == this)
                 return res;
@@ -193,8 +191,6 @@ namespace ExprParser
         }
         public OptExprWrapper ReplaceVar(string vn, OptExprBase oe, string[] envn, string[] esvn, string[] eovn)
         {
-            bool good = false;
-            OptExprWrapper wr = this;
             OptExprWrapper res;
             var e = GetMain().UnFixVarExprs(n_vars_names, s_vars_names, o_vars_names);
             e = e.ReplaceVar(vn, oe.UnFixVarExprs(envn, esvn, eovn) as OptExprBase);
@@ -224,7 +220,7 @@ namespace ExprParser
                 s_names.Add(n);
             }
             foreach (var n in eovn)
-                if (!n_names.Contains(n) && !good && !s_names.Contains(n))
+                if (!n_names.Contains(n) && !s_names.Contains(n))
                     o_names.Add(n);
             var n_vars_list = new HashSet<string>();
             var s_vars_list = new HashSet<string>();
@@ -242,7 +238,7 @@ namespace ExprParser
             e = e.FixVarExprs(n_vars_arr, s_vars_arr, o_vars_arr, n_vars_name_arr, s_vars_name_arr, o_vars_name_arr);
             e = e.Optimize(n_vars_name_arr, s_vars_name_arr, o_vars_name_arr);
 
-            res = wr.GetOptInst(e, nc, sc);
+            res = GetOptInst(e, nc, sc);
 
             if (res == this)
                 return res;
@@ -259,10 +255,7 @@ namespace ExprParser
         }
         public OptExprWrapper ReplaceVar( string vn, OptExprWrapper oe)
         {
-            OptExprWrapper wr = this;
-            OptExprWrapper res;
-            res = wr.ReplaceVar(vn, oe.GetMain(), oe.n_vars_names, oe.s_vars_names, oe.o_vars_names);
-            return res;
+            return ReplaceVar(vn, oe.GetMain(), oe.n_vars_names, oe.s_vars_names, oe.o_vars_names);
         }
         public int VarUseCount(string vn)
         {
@@ -406,9 +399,7 @@ namespace ExprParser
         }
         public override string ToString()
         {
-            string s = "";
-            s = GetMain().ToString(n_vars_names, s_vars_names, o_vars_names);
-            return s;
+            return GetMain().ToString(n_vars_names, s_vars_names, o_vars_names);
         }
         public string DebugStr { get => ToString(); }
     }
